@@ -1,11 +1,11 @@
 using System.IO.Ports;
-using PtdCommonDotNet;
+using EvdavioCommonDotNet;
 
 namespace PIO9216DotNetInterface
 {
     public interface IPIO9216DotNetInterface
     {
-        PtdInstrumentInfo getInstrumentInfo();
+        EvdavioInstrumentInfo getInstrumentInfo();
         SerialPort GetInstrumentSerialPort();
         /// <summary>
         /// The enum arguments must not be Invalid, which maps to an out-of-range wire value.

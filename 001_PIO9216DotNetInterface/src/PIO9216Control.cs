@@ -5,7 +5,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Threading;
 
-using PtdCommonDotNet;
+using EvdavioCommonDotNet;
 using System.Drawing;
 
 
@@ -31,7 +31,7 @@ namespace PIO9216DotNetInterface
         private const string FLOAT_FORMAT_STRING = "%07.0f";
         private const int MICROCHIP_USB_VID = 1240;
         private SerialPort _instrumentSerialPort;
-        private PtdInstrumentInfo _instrumentInfo;
+        private EvdavioInstrumentInfo _instrumentInfo;
 
         // Constructors (2)
         public PIO9216Control(SerialPort instrumentSerialPort, int connectionNumber)
@@ -42,7 +42,7 @@ namespace PIO9216DotNetInterface
             _instrumentSerialPort = instrumentSerialPort;
             // The info read here also tells us which model answered, so it must come before the
             // model check below.
-            _instrumentInfo = PtdInstrumentInfo.readInstrumentInfo(_instrumentSerialPort);
+            _instrumentInfo = EvdavioInstrumentInfo.readInstrumentInfo(_instrumentSerialPort);
             _instrumentInfo.InstrumentConnectionNumber = connectionNumber;
             if (string.Compare(_instrumentInfo.ModelString, "PIO-9216") != 0)
             {
@@ -61,13 +61,13 @@ namespace PIO9216DotNetInterface
             _getSettingMap = buildGetSettingMap();
             _setSettingMap = buildSetSettingMap();
 
-            PtdInstrumentDetector detector = new PtdInstrumentDetector();
+            EvdavioInstrumentDetector detector = new EvdavioInstrumentDetector();
             SerialPort[] potentialPorts = detector.scanForPtdDeviceSerialPorts();
             foreach (SerialPort curPort in potentialPorts)
             {
                 if (curPort != null)
                 {
-                    string modelString = PtdInstrumentInfo.getModelString(curPort);
+                    string modelString = EvdavioInstrumentInfo.getModelString(curPort);
                     if (!string.IsNullOrEmpty(modelString))
                     {
                         // A reply such as "Model=PIO-9216" becomes "PIO-9216"; with no '=' IndexOf
@@ -80,7 +80,7 @@ namespace PIO9216DotNetInterface
                     if (0 == string.Compare(modelString, "PIO-9216"))
                     {
                         _instrumentSerialPort = curPort;
-                        _instrumentInfo = PtdInstrumentInfo.readInstrumentInfo(_instrumentSerialPort);
+                        _instrumentInfo = EvdavioInstrumentInfo.readInstrumentInfo(_instrumentSerialPort);
                         return;
                     }
                 }
@@ -149,7 +149,7 @@ namespace PIO9216DotNetInterface
         }
 
         // Accessors
-        public PtdInstrumentInfo getInstrumentInfo()
+        public EvdavioInstrumentInfo getInstrumentInfo()
         {
             return _instrumentInfo;
         }

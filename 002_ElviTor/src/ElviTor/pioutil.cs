@@ -466,7 +466,7 @@ namespace ElviTor
             // values in the form they are displayed when they are changed. When this happens, we just
             // want to update a setting, not display its current value again, because we already did.
             //
-            if (options.MasterClockDirection != InOutDirectionEnum.None)
+            if (options.MasterClockDirection != InOutDirectionEnum.Invalid)
             {
                 // Applying a value skips the query for that setting on this line; the comment
                 // above explains why the 'else' keeps the value from being printed twice.
@@ -506,7 +506,7 @@ namespace ElviTor
                 }
             }
 
-            if (options.FrameBitDirection != InOutDirectionEnum.None)
+            if (options.FrameBitDirection != InOutDirectionEnum.Invalid)
             {
                 processNewFrameBitDirection((InOutDirectionEnum)options.FrameBitDirection);
             }
@@ -554,7 +554,7 @@ namespace ElviTor
                 }
             }
 
-            if (options.DataDirection != InOutDirectionEnum.None)
+            if (options.DataDirection != InOutDirectionEnum.Invalid)
             {
                 processNewDataDirection(options.DataDirection);
             }
@@ -578,7 +578,7 @@ namespace ElviTor
                 }
             }
 
-            if (options.DataSource != DataSourceEnum.None)
+            if (options.DataSource != DataSourceEnum.Invalid)
             {
                 processNewDataSource(options.DataSource);
             }
@@ -590,7 +590,7 @@ namespace ElviTor
                 }
             }
 
-            if (options.DirectMode != OnOffEnum.None)
+            if (options.DirectMode != OnOffEnum.Invalid)
             {
                 processNewDirectMode(options.DirectMode);
             }
