@@ -82,8 +82,8 @@ namespace PIO9216Tests
             _instruments.Run("-md", "out");
             _instruments.Run("-#", "1", "-md", "in");
             string output = _instruments.Run("-md").Out;
-            Assert.Matches(@"Instrument # 0 \(PIO-9216\)\r?\n--master-direction OUT", output);
-            Assert.Matches(@"Instrument # 1 \(PIO-9216\)\r?\n--master-direction IN", output);
+            Assert.Matches(@"Instrument # 0 \(PIO-9216\)\r?\n--master-clk-direction OUT", output);
+            Assert.Matches(@"Instrument # 1 \(PIO-9216\)\r?\n--master-clk-direction IN", output);
         }
 
         [Fact]

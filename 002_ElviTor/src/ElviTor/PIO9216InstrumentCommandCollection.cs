@@ -30,7 +30,7 @@ namespace ElviTor
             // lookups for them find nothing.
             List<PIO9216InstrumentCommandInfo> returnVal = new List<PIO9216InstrumentCommandInfo>()
             {
-                   new PIO9216InstrumentCommandInfo("--master-direction", PIO9216Setting.SETTING_MASTER_DIRECTION,                      0, 0,   0, 0),
+                   new PIO9216InstrumentCommandInfo("--master-clk-direction", PIO9216Setting.SETTING_MASTER_DIRECTION,                      0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--fs-multiplier",  PIO9216Setting.SETTING_MASTER_FS_MULT,                          0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--master-frequency",  PIO9216Setting.SETTING_MASTER_FREQUENCY,                          0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--frame-direction", PIO9216Setting.SETTING_FRAMEBIT_CONNECTOR_DIRECTION,          0, 0,   0, 0),

@@ -100,7 +100,7 @@ namespace ElviTor
         {
             return new Dictionary<AllSettingsEnum, string>
                 {
-                    {AllSettingsEnum.SETTING_MASTER_DIRECTION,"--master-direction"},
+                    {AllSettingsEnum.SETTING_MASTER_DIRECTION,"--master-clk-direction"},
                     {AllSettingsEnum.SETTING_MASTER_FS_MULT,"--fs-multiplier"},
                     {AllSettingsEnum.SETTING_MASTER_FREQUENCY,"--master-frequency"},
                     {AllSettingsEnum.SETTING_FRAMEBIT_CONNECTOR_DIRECTION,"--frame-direction"},
@@ -610,6 +610,52 @@ namespace ElviTor
         /// <param name="options"></param>
         private void ProcessParsedFileLoadOptions(AllFileLoadOptions options)
         {
+            // Each setting the file gives is applied the way the command line applies it, to all
+            // instruments or to the one the user specified.
+            if (options.MasterClockDirection != InOutDirectionEnum.Invalid)
+            {
+                processNewMasterClockDirection(options.MasterClockDirection);
+            }
+            if (options.FsMultiplier != null)
+            {
+                processNewFsMultiplier((int)options.FsMultiplier);
+            }
+            if (options.MasterClockFrequency != null)
+            {
+                processNewMasterClockFrequency((int)options.MasterClockFrequency);
+            }
+            if (options.FrameBitDirection != InOutDirectionEnum.Invalid)
+            {
+                processNewFrameBitDirection(options.FrameBitDirection);
+            }
+            if (options.FsFrequency != null)
+            {
+                processNewFsFrequency((int)options.FsFrequency);
+            }
+            if (options.FrameLength != null)
+            {
+                processNewFrameLength((int)options.FrameLength);
+            }
+            if (options.WordLength != null)
+            {
+                processNewWordLength((int)options.WordLength);
+            }
+            if (options.DataDirection != InOutDirectionEnum.Invalid)
+            {
+                processNewDataDirection(options.DataDirection);
+            }
+            if (options.DataOffset != null)
+            {
+                processNewDataOffset((int)options.DataOffset);
+            }
+            if (options.DataSource != DataSourceEnum.Invalid)
+            {
+                processNewDataSource(options.DataSource);
+            }
+            if (options.DirectMode != OnOffEnum.Invalid)
+            {
+                processNewDirectMode(options.DirectMode);
+            }
         }
 
         void processNewMasterClockDirection(InOutDirectionEnum newDirection)
