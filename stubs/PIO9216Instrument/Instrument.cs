@@ -119,7 +119,7 @@ namespace PIO9216Instrument
             }
             else if (_settings.ContainsKey(message))
             {
-                reply(message.ToString().Substring("MSG_GET_".Length) + "=" + valueText(message, _settings[message]));
+                reply(settingText(message, _settings[message]));
             }
             else if (_settings.ContainsKey(message + 1))
             {
@@ -137,7 +137,7 @@ namespace PIO9216Instrument
             {
                 _powerOnSettings = new Dictionary<MessageNumberEnum, int>(_settings);
                 Console.WriteLine(_serialNumber + ": power-on settings now " +
-                    string.Join(" ", _powerOnSettings.Select(s => s.Key.ToString().Substring("MSG_GET_".Length) + "=" + valueText(s.Key, s.Value))));
+                    string.Join(" ", _powerOnSettings.Select(s => settingText(s.Key, s.Value))));
             }
             else if (messageNumber == MSG_GET_SCREEN_IMAGE_FORMAT)
             {
@@ -163,6 +163,12 @@ namespace PIO9216Instrument
                 case MSG_GET_SCREEN_PIXEL: return "MSG_GET_SCREEN_PIXEL";
                 default: return "unknown message " + messageNumber;
             }
+        }
+
+        // A setting as its GET message names it, with its value: "MASTER_DIRECTION=IN".
+        private static string settingText(MessageNumberEnum message, int value)
+        {
+            return message.ToString().Substring("MSG_GET_".Length) + "=" + valueText(message, value);
         }
 
         private static string valueText(MessageNumberEnum message, int value)
