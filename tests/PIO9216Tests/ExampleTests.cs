@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.IO;
 using Xunit;
 
 namespace PIO9216Tests
@@ -17,12 +15,7 @@ namespace PIO9216Tests
         [Fact]
         public void ExampleSetsAndReadsBackThroughTheLibrary()
         {
-            ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, "PIO9216Example.dll"));
-            start.Environment["EVDAVIO_SERIAL_PORTS"] = _instruments.Ports;
-            using Process example = Process.Start(start);
-            string output = example.StandardOutput.ReadToEnd();
-            example.WaitForExit();
+            string output = Pioutil.RunProgram("PIO9216Example.dll", _instruments.Ports, null).Out;
             Assert.Contains("Model: PIO-9216\nSerial number: 9216A001\n", output);
             Assert.Contains("MASTER_STATE=OFF\nDATA_STEREOMONO=MONO\nDATA_JUSTIFICATION=RIGHT\n", output);
         }

@@ -4,11 +4,17 @@ using System.IO;
 namespace PIO9216Tests
 {
     /// <summary>
-    /// Runs pioutil as a user does, with EVDAVIO_SERIAL_PORTS naming the ports to scan.
+    /// Runs pioutil, or another program built beside the tests, as a user does, with
+    /// EVDAVIO_SERIAL_PORTS naming the ports to scan.
     /// </summary>
     static class Pioutil
     {
         public static (int ExitCode, string Out, string Error) Run(string ports, string workingDirectory, params string[] args)
+        {
+            return RunProgram("pioutil.dll", ports, workingDirectory, args);
+        }
+
+        public static (int ExitCode, string Out, string Error) RunProgram(string program, string ports, string workingDirectory, params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet")
             {
@@ -16,7 +22,7 @@ namespace PIO9216Tests
                 RedirectStandardError = true,
                 WorkingDirectory = workingDirectory ?? Path.GetTempPath(),
             };
-            start.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, "pioutil.dll"));
+            start.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, program));
             foreach (string arg in args)
             {
                 start.ArgumentList.Add(arg);
