@@ -21,17 +21,18 @@ namespace PIO9216Tests
             _instruments.Run("-#", "0", "-fs", "44100");
             _instruments.Run("-#", "1", "-fs", "96000");
             _instruments.Run("-md", "in");
-            string output = _instruments.Run("-s", "settings.txt").Out;
-            Assert.Contains("Saving current settings to: settings_9216A002.txt", output);
-            string saved = File.ReadAllText(InDirectory("settings_9216A002.txt"));
+            Directory.CreateDirectory(InDirectory("saved"));
+            string output = _instruments.Run("-s", "saved/settings.txt").Out;
+            Assert.Contains("Saving current settings to: saved/settings_9216A002.txt", output);
+            string saved = File.ReadAllText(InDirectory("saved/settings_9216A002.txt"));
             Assert.StartsWith("// Comment lines must have // at the start of the line.", saved);
             Assert.Contains("--sampling-frequency 96000", saved);
             Assert.Contains("--master-clk-direction IN", saved);
-            Assert.Contains("--sampling-frequency 44100", File.ReadAllText(InDirectory("settings_9216A001.txt")));
+            Assert.Contains("--sampling-frequency 44100", File.ReadAllText(InDirectory("saved/settings_9216A001.txt")));
 
             _instruments.Run("-fs", "8000");
             _instruments.Run("-md", "out");
-            _instruments.Run("-#", "1", "-o", "settings_9216A002.txt");
+            _instruments.Run("-#", "1", "-o", "saved/settings_9216A002.txt");
 
             string listing = _instruments.Run("-l").Out;
             Assert.Matches(@"# 0 \(PIO-9216\)\r?\n--master-clk-direction OUT(.*\n)*--sampling-frequency 8000", listing);

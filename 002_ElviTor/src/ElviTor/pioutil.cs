@@ -1145,13 +1145,14 @@ namespace ElviTor
             {
                 foreach (EvdavioInstrumentInfo instInfo in _connectedInstrumentList)
                 {
-                    // Only the file name is kept, so the directory part of the given path is
-                    // dropped and per-unit files are created in the current directory. For
-                    // example, "out/cfg.txt" with serial "X1" becomes "cfg_X1.txt".
+                    // Each unit gets its own file in the directory of the given path, with the
+                    // serial number added to the file name. For example, "out/cfg.txt" with
+                    // serial "X1" becomes "out/cfg_X1.txt".
                     string fileNameNoExt = System.IO.Path.GetFileNameWithoutExtension(filename);
                     string ext = System.IO.Path.GetExtension(filename);
 
-                    string newFilename = fileNameNoExt + "_" + instInfo.SerialNumberString + ext;
+                    string newFilename = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename),
+                        fileNameNoExt + "_" + instInfo.SerialNumberString + ext);
 
                     TextWriter saveFile = null;
                     StringBuilder outputText = new StringBuilder();
