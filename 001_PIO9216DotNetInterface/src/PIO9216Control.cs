@@ -395,61 +395,67 @@ namespace PIO9216DotNetInterface
             int nPixelsX = int.Parse(splitResponse[0]);
             int nPixelsY = int.Parse(splitResponse[1]);
             int nBitsPerPixel = int.Parse(splitResponse[2]);
-            Bitmap screenBitmap = new System.Drawing.Bitmap(nPixelsX, nPixelsY);
+            using Bitmap screenBitmap = new System.Drawing.Bitmap(nPixelsX, nPixelsY);
 
             Console.WriteLine("Capturing screen image.");
 
-            // Capture mode must be on before any pixel is requested, and it is turned off only
-            // after the loop; if a pixel read throws, capture mode stays on.
+            // Capture mode must be on before any pixel is requested, and it is turned off after
+            // the loop, also when a pixel read throws.
             SetScreenCaptureState(true);
             
             int messageCursorX = Console.CursorLeft;
             int messageCursorY = Console.CursorTop;
 
-            for (int y = 0; y < nPixelsY; y++)
+            try
             {
-                // Progress before each row, so it tops out at 99 for the last row; 100 % is
-                // written after the loop.
-                int percentComplete = (int)((((double)y) / ((double)nPixelsY)) * 100);
-                // Setting the cursor fails when console output is redirected, so progress errors
-                // are ignored.
-                try
+                for (int y = 0; y < nPixelsY; y++)
                 {
-                    Console.SetCursorPosition(messageCursorX, messageCursorY);
-                    Console.Write("{0} %", percentComplete);
-                }
-                catch (Exception)
-                {
-                }
-                for (int x = 0; x < nPixelsX; x++)
-                {
-                    UInt16 pixelData = GetPixelValueFromInstrument(x, y);
-                    Color pixelColor = Color.Black;
-                    // In mono mode any non-zero value is white and zero stays black.
-                    if (1 == nBitsPerPixel)
+                    // Progress before each row, so it tops out at 99 for the last row; 100 % is
+                    // written after the loop.
+                    int percentComplete = (int)((((double)y) / ((double)nPixelsY)) * 100);
+                    // Setting the cursor fails when console output is redirected, so progress errors
+                    // are ignored.
+                    try
                     {
-                        // mono image
-                        if (0 < pixelData)
+                        Console.SetCursorPosition(messageCursorX, messageCursorY);
+                        Console.Write("{0} %", percentComplete);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    for (int x = 0; x < nPixelsX; x++)
+                    {
+                        UInt16 pixelData = GetPixelValueFromInstrument(x, y);
+                        Color pixelColor = Color.Black;
+                        // In mono mode any non-zero value is white and zero stays black.
+                        if (1 == nBitsPerPixel)
                         {
-                            pixelColor = Color.White;
+                            // mono image
+                            if (0 < pixelData)
+                            {
+                                pixelColor = Color.White;
+                            }
                         }
+                        else
+                        {
+                            // color image
+                            byte r = (byte)((pixelData & 0xF800) >> 8);
+                            // RGB565 unpacking: red is bits 15-11 shifted into the top of a byte,
+                            // green bits 10-5 and blue bits 4-0 likewise. For example 0xFFFF gives
+                            // r=248, g=252, b=248, so the low bits are always zero.
+                            byte g = (byte)((pixelData & 0x07E0) >> 3);
+                            byte b = (byte)((pixelData & 0x001F) << 3);
+                            pixelColor = Color.FromArgb(r, g, b);
+                        }
+                        screenBitmap.SetPixel(x, y, pixelColor);
                     }
-                    else
-                    {
-                        // color image
-                        byte r = (byte)((pixelData & 0xF800) >> 8);
-                        // RGB565 unpacking: red is bits 15-11 shifted into the top of a byte,
-                        // green bits 10-5 and blue bits 4-0 likewise. For example 0xFFFF gives
-                        // r=248, g=252, b=248, so the low bits are always zero.
-                        byte g = (byte)((pixelData & 0x07E0) >> 3);
-                        byte b = (byte)((pixelData & 0x001F) << 3);
-                        pixelColor = Color.FromArgb(r, g, b);
-                    }
-                    screenBitmap.SetPixel(x, y, pixelColor);
                 }
             }
+            finally
+            {
+                SetScreenCaptureState(false);
+            }
 
-            SetScreenCaptureState(false);
             try
             {
                 Console.SetCursorPosition(messageCursorX, messageCursorY);
@@ -461,8 +467,8 @@ namespace PIO9216DotNetInterface
             Console.WriteLine("");
 
             string filenameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(filename);
-            // A ".bmp" extension is added only when none is given; Bitmap.Save(string) writes PNG
-            // whatever the extension.
+            // A ".bmp" extension is added only when none is given; a ".bmp" file is written as a
+            // bitmap, while Bitmap.Save(string) writes PNG for any other extension.
             if (string.IsNullOrEmpty(System.IO.Path.GetExtension(filename)))
             {
                 filename += ".bmp";
@@ -470,7 +476,14 @@ namespace PIO9216DotNetInterface
             try
             {
                 Console.WriteLine("Saving screen image to: {0}", filename);
-                screenBitmap.Save(filename);
+                if (string.Equals(System.IO.Path.GetExtension(filename), ".bmp", StringComparison.OrdinalIgnoreCase))
+                {
+                    screenBitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);
+                }
+                else
+                {
+                    screenBitmap.Save(filename);
+                }
             }
             catch (Exception)
             {
@@ -560,9 +573,9 @@ namespace PIO9216DotNetInterface
             }
             catch (Exception)
             {
-                // The failure is only logged; pixelResponse stays null, so the IndexOf below
-                // throws NullReferenceException.
+                // The failure is logged and passed on to the caller.
                 Console.WriteLine("ERROR - unable to get pixel {0}, {1}", x, y);
+                throw;
             }
             int responseStartIndex = pixelResponse.IndexOf('=');
             pixelResponse = pixelResponse.Substring(responseStartIndex + 1);
@@ -624,10 +637,12 @@ namespace PIO9216DotNetInterface
 
         // It takes the instrument a while to process this command, so wait 
         // for the instrument to respond that the command is
-        // completed.
+        // completed. A port error, or the tenth read timeout, ends the wait with the
+        // exception.
         private void _waitForInstrumentToReportTransactionDone()
         {
             bool isDone = false;
+            int numTimeouts = 0;
             while (!isDone)
             {
                 Thread.Sleep(100);
@@ -639,8 +654,12 @@ namespace PIO9216DotNetInterface
                         break;
                     }
                 }
-                catch (Exception)
+                catch (TimeoutException)
                 {
+                    if (++numTimeouts >= 10)
+                    {
+                        throw;
+                    }
                 }
             }
         }

@@ -60,9 +60,8 @@ namespace PIO9216DotNetInterface
                         }
                         break;
                     case ParserState.WAITING_FOR_MESSAGE_TYPE:
-                        // The raw byte is stored as the message number, with no offset from '0' as
-                        // used when sending.
-                        pio9211Message.MessageNumber = (MessageNumberEnum)(_receiveBuffer[0]);
+                        // The message number comes as '0' + number, as it does when sending.
+                        pio9211Message.MessageNumber = (MessageNumberEnum)(_receiveBuffer[0] - '0');
                         _parserState = ParserState.WAITING_FOR_NUM_PAYLOAD_BYTES;
                         break;
                     case ParserState.WAITING_FOR_NUM_PAYLOAD_BYTES:

@@ -127,6 +127,17 @@ namespace PIO9216Tests
         }
 
         [Fact]
+        public void ScreenCaptureEndsCaptureModeWhenAPixelGoesUnanswered()
+        {
+            using ScriptedInstrument instrument = new ScriptedInstrument(_instruments.Directory, command =>
+                command == "#40" ? "Model=PIO-9216" : command == "#60" ? "ESN=S1" :
+                command == "#\\0" ? "ImageFormat=2,2,16" : command.StartsWith("#[") ? "TransactionDone" : null);
+            var run = Pioutil.Run(instrument.Port, _instruments.Directory, "-sc", "unanswered");
+            Assert.Contains("System.TimeoutException", run.Error);
+            Assert.Contains("#[10", instrument.Commands);
+        }
+
+        [Fact]
         public void ScreenCaptureNeedsOneInstrument()
         {
             string output = _instruments.Run("-sc", "screen2").Out;

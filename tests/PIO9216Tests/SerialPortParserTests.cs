@@ -43,7 +43,7 @@ namespace PIO9216Tests
         [Fact]
         public void ReceivesMessageNumberAndPayload()
         {
-            Pio9216Message message = Receive((byte)'x', (byte)'#', 10, 3, (byte)'a', (byte)':', (byte)'c', (byte)':');
+            Pio9216Message message = Receive((byte)'x', (byte)'#', (byte)('0' + 10), 3, (byte)'a', (byte)':', (byte)'c', (byte)':');
             Assert.Equal(MessageNumberEnum.MSG_GET_MASTER_DIRECTION, message.MessageNumber);
             Assert.Equal(new byte[] { (byte)'a', (byte)':', (byte)'c' }, message.PayloadBytes);
         }
@@ -51,7 +51,7 @@ namespace PIO9216Tests
         [Fact]
         public void ReceivesEmptyPayload()
         {
-            Pio9216Message message = Receive((byte)'#', 33, 0, (byte)':');
+            Pio9216Message message = Receive((byte)'#', (byte)('0' + 33), 0, (byte)':');
             Assert.Equal(MessageNumberEnum.MSG_RESTORE_FACTORY_DEFAULTS, message.MessageNumber);
             Assert.Empty(message.PayloadBytes);
         }
