@@ -45,7 +45,7 @@ namespace PIO9216Tests
             Assert.Contains("Listing settings for Instrument # 1 (PIO-9216)", output);
             Assert.Matches(@"--sampling-frequency \d+", output);
             Assert.Equal(2, Count(output, "--direct-mode "));
-            Assert.Equal(22, Regex.Matches(output, "^--[a-z-]+ [A-Z0-9]+\r?$", RegexOptions.Multiline).Count);
+            Assert.Equal(26, Regex.Matches(output, "^--[a-z-]+ [A-Z0-9]+\r?$", RegexOptions.Multiline).Count);
         }
 
         [Theory]
@@ -74,6 +74,8 @@ namespace PIO9216Tests
             Assert.Equal(2, Count(_instruments.Run("-fs").Out, "--sampling-frequency 44100"));
             _instruments.Run("-ds", "spdif");
             Assert.Equal(2, Count(_instruments.Run("-ds").Out, "--data-source SPDIF"));
+            _instruments.Run("-sm", "mono");
+            Assert.Equal(2, Count(_instruments.Run("-sm").Out, "--stereo-mono MONO"));
         }
 
         [Fact]

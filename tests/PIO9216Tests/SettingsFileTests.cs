@@ -21,6 +21,7 @@ namespace PIO9216Tests
             _instruments.Run("-#", "0", "-fs", "44100");
             _instruments.Run("-#", "1", "-fs", "96000");
             _instruments.Run("-md", "in");
+            _instruments.Run("-#", "1", "-sm", "mono");
             Directory.CreateDirectory(InDirectory("saved"));
             string output = _instruments.Run("-s", "saved/settings.txt").Out;
             Assert.Contains("Saving current settings to: saved/settings_9216A002.txt", output);
@@ -32,11 +33,23 @@ namespace PIO9216Tests
 
             _instruments.Run("-fs", "8000");
             _instruments.Run("-md", "out");
+            _instruments.Run("-sm", "stereo");
             _instruments.Run("-#", "1", "-o", "saved/settings_9216A002.txt");
 
             string listing = _instruments.Run("-l").Out;
             Assert.Matches(@"# 0 \(PIO-9216\)\r?\n--master-clk-direction OUT(.*\n)*--sampling-frequency 8000", listing);
-            Assert.Matches(@"# 1 \(PIO-9216\)\r?\n--master-clk-direction IN(.*\n)*--sampling-frequency 96000", listing);
+            Assert.Matches(@"# 1 \(PIO-9216\)\r?\n--master-clk-direction IN(.*\n)*--sampling-frequency 96000(.*\n)*--stereo-mono MONO", listing);
+        }
+
+        [Fact]
+        public void SaveWithAnInstrumentOfAnotherModelSavesEachPIO9216()
+        {
+            using ScriptedInstrument other = new ScriptedInstrument(_instruments.Directory, command =>
+                command == "#40" ? "Model=OTHER-1" : command == "#60" ? "ESN=X1" : null);
+            var run = Pioutil.Run(_instruments.Ports + "," + other.Port, _instruments.Directory, "-s", "mixed.txt");
+            Assert.Equal(0, run.ExitCode);
+            Assert.True(File.Exists(InDirectory("mixed_9216A002.txt")));
+            Assert.False(File.Exists(InDirectory("mixed_X1.txt")));
         }
 
         [Fact]

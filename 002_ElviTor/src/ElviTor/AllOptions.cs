@@ -81,6 +81,12 @@ namespace ElviTor
         [Option("dd", "data-direction", IsHwSetting = true, Required = false, HelpText = "Data direction [in|out]")]
         public InOutDirectionEnum DataDirection { get; set; }
 
+        [Option("sm", "stereo-mono", IsHwSetting = true, Required = false, HelpText = "Number of data channels [stereo|mono]")]
+        public StereoMonoEnum StereoMono { get; set; }
+
+        [Option("dj", "data-justification", IsHwSetting = true, Required = false, HelpText = "Data justification [left|right]")]
+        public DataJustificationEnum DataJustification { get; set; }
+
         [Option("do", "data-offset", IsHwSetting = true, Required = false, HelpText = "Data offset from rising edge of FS (bits)")]
         public int? DataOffset { get; set; }
 

@@ -13,7 +13,7 @@ namespace ElviTor
 
             bool retValue = false;
 
-            if( Math.Abs(a - b) >= float.Epsilon )
+            if( Math.Abs(a - b) < float.Epsilon )
             {
                 retValue = true;
             }

@@ -38,6 +38,8 @@ namespace ElviTor
                    new PIO9216InstrumentCommandInfo("--frame-length", PIO9216Setting.SETTING_FRAMEBIT_FRAME_LENGTH,                 0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--word-length",   PIO9216Setting.SETTING_FRAMEBIT_WORD_LENGTH,                0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--data-direction",    PIO9216Setting.SETTING_DATA_DIRECTION,                     0, 0,   0, 0),
+                   new PIO9216InstrumentCommandInfo("--stereo-mono",    PIO9216Setting.SETTING_DATA_STEREOMONO,                     0, 0,   0, 0),
+                   new PIO9216InstrumentCommandInfo("--data-justification",    PIO9216Setting.SETTING_DATA_JUSTIFICATION,                     0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--data-offset",    PIO9216Setting.SETTING_DATA_OFFSET,                     0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--data-source",    PIO9216Setting.SETTING_DATA_REAR_PANEL_SOURCE,     0, 0,   0, 0),
                    new PIO9216InstrumentCommandInfo("--direct-mode",    PIO9216Setting.SETTING_DATA_DIRECT_MODE,     0, 0,   0, 0),
@@ -92,6 +94,12 @@ namespace ElviTor
                     break;
                 case AllSettingsEnum.SETTING_DATA_DIRECTION:
                     pio9216Setting = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_DIRECTION;
+                    break;
+                case AllSettingsEnum.SETTING_DATA_STEREOMONO:
+                    pio9216Setting = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_STEREOMONO;
+                    break;
+                case AllSettingsEnum.SETTING_DATA_JUSTIFICATION:
+                    pio9216Setting = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_JUSTIFICATION;
                     break;
                 case AllSettingsEnum.SETTING_DATA_OFFSET:
                     pio9216Setting = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_OFFSET;
@@ -158,6 +166,12 @@ namespace ElviTor
                 case PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_DIRECTION:
                     returnVal = AllSettingsEnum.SETTING_DATA_DIRECTION;
                     break;
+                case PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_STEREOMONO:
+                    returnVal = AllSettingsEnum.SETTING_DATA_STEREOMONO;
+                    break;
+                case PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_JUSTIFICATION:
+                    returnVal = AllSettingsEnum.SETTING_DATA_JUSTIFICATION;
+                    break;
                 case PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_OFFSET:
                     returnVal = AllSettingsEnum.SETTING_DATA_OFFSET;
                     break;
@@ -214,6 +228,12 @@ namespace ElviTor
                 case AllSettingsEnum.SETTING_DATA_DIRECTION:
                     returnVal = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_DIRECTION;
                     break;
+                case AllSettingsEnum.SETTING_DATA_STEREOMONO:
+                    returnVal = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_STEREOMONO;
+                    break;
+                case AllSettingsEnum.SETTING_DATA_JUSTIFICATION:
+                    returnVal = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_JUSTIFICATION;
+                    break;
                 case AllSettingsEnum.SETTING_DATA_OFFSET:
                     returnVal = PIO9216DotNetInterface.PIO9216Setting.SETTING_DATA_OFFSET;
                     break;
@@ -254,7 +274,7 @@ namespace ElviTor
 
         /// <summary>
         /// The int or float bounds are chosen by the boxed runtime type. A value of any other type,
-        /// such as a double or long, always returns false.
+        /// such as a double or long, always returns false, as does a setting with no row.
         /// </summary>
         public bool isLegalValue(PIO9216Setting whichSetting, object testValue)
         {
@@ -272,7 +292,7 @@ namespace ElviTor
 
             // The bounds are inclusive at both ends. For a row with MinInt 0 and MaxInt 0, the int
             // 0 passes and 1 fails.
-            if (testValue is float)
+            if (theCommand != null && testValue is float)
             {
                 float value = (float)testValue;
                 if ((value >= theCommand.MinFloat) && (value <= theCommand.MaxFloat))
@@ -280,7 +300,7 @@ namespace ElviTor
                     returnVal = true;
                 }
             }
-            else if (testValue is int)
+            else if (theCommand != null && testValue is int)
             {
                 int value = (int)testValue;
                 if ((value >= theCommand.MinInt) && (value <= theCommand.MaxInt))

@@ -67,9 +67,12 @@ namespace ElviTor
                 string resourceName = "pioutil.Resources." + new AssemblyName(eventArgs.Name).Name + ".dll";
                 using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {
-                    // GetManifestResourceStream returns null when no resource matches, so any name
-                    // that is not embedded (including satellite resource requests) throws here
-                    // instead of letting the resolve fall through.
+                    // GetManifestResourceStream returns null when no resource matches, so a name
+                    // that is not embedded (including satellite resource requests) falls through.
+                    if (stream == null)
+                    {
+                        return null;
+                    }
                     Byte[] assemblyData = new Byte[stream.Length];
                     // A single Read is taken as filling the buffer; this relies on the manifest
                     // resource stream returning the whole length in one call.
@@ -108,6 +111,8 @@ namespace ElviTor
                     {AllSettingsEnum.SETTING_FRAMEBIT_FRAME_LENGTH,"--frame-length"},
                     {AllSettingsEnum.SETTING_FRAMEBIT_WORD_LENGTH,"--word-length"},
                     {AllSettingsEnum.SETTING_DATA_DIRECTION,"--data-direction"},
+                    {AllSettingsEnum.SETTING_DATA_STEREOMONO,"--stereo-mono"},
+                    {AllSettingsEnum.SETTING_DATA_JUSTIFICATION,"--data-justification"},
                     {AllSettingsEnum.SETTING_DATA_OFFSET,"--data-offset"},
                     {AllSettingsEnum.SETTING_DATA_REAR_PANEL_DATA_SOURCE,"--data-source"},
                     {AllSettingsEnum.SETTING_DATA_DIRECT_MODE, "--direct-mode"}
@@ -566,6 +571,30 @@ namespace ElviTor
                 }
             }
 
+            if (options.StereoMono != StereoMonoEnum.Invalid)
+            {
+                processNewStereoMono(options.StereoMono);
+            }
+            else
+            {
+                if (shortNamesList.Contains("sm") == true)
+                {
+                    QueryConnectedInstrumentsAndPrintValue(AllSettingsEnum.SETTING_DATA_STEREOMONO);
+                }
+            }
+
+            if (options.DataJustification != DataJustificationEnum.Invalid)
+            {
+                processNewDataJustification(options.DataJustification);
+            }
+            else
+            {
+                if (shortNamesList.Contains("dj") == true)
+                {
+                    QueryConnectedInstrumentsAndPrintValue(AllSettingsEnum.SETTING_DATA_JUSTIFICATION);
+                }
+            }
+
             if (options.DataOffset != null)
             {
                 processNewDataOffset((int)options.DataOffset);
@@ -643,6 +672,14 @@ namespace ElviTor
             if (options.DataDirection != InOutDirectionEnum.Invalid)
             {
                 processNewDataDirection(options.DataDirection);
+            }
+            if (options.StereoMono != StereoMonoEnum.Invalid)
+            {
+                processNewStereoMono(options.StereoMono);
+            }
+            if (options.DataJustification != DataJustificationEnum.Invalid)
+            {
+                processNewDataJustification(options.DataJustification);
             }
             if (options.DataOffset != null)
             {
@@ -910,6 +947,70 @@ namespace ElviTor
             }
         }
 
+        void processNewStereoMono(StereoMonoEnum newMode)
+        {
+            if (isSettingSupported(AllSettingsEnum.SETTING_DATA_STEREOMONO, _userSpecifiedInstrumentNumberList))
+            {
+                if (_userSpecifiedInstrumentNumberList.Count == 0)
+                {
+                    foreach (PIO9216DotNetInterface.PIO9216Control cntrl in _Pio9216InstrumentList)
+                    {
+                        PIO9216DotNetInterface.StereoMonoEnum libraryMode = (PIO9216DotNetInterface.StereoMonoEnum)newMode;
+                        cntrl.SetStereoMono(libraryMode);
+                    }
+                }
+                else
+                {
+                    InstrumentType type = GetInstrumentTypeForSpecificInstrument(_userSpecifiedInstrumentNumberList[0]);
+                    int instrumentNumber = _userSpecifiedInstrumentNumberList[0];
+                    switch (type)
+                    {
+                        case InstrumentType.PIO_9216:
+                            PIO9216DotNetInterface.PIO9216Control pioControl = 
+                                (PIO9216DotNetInterface.PIO9216Control)_instrumentNumberToControlInterfaceMap[instrumentNumber];
+                            PIO9216DotNetInterface.StereoMonoEnum libraryMode = (PIO9216DotNetInterface.StereoMonoEnum)newMode;
+                            pioControl.SetStereoMono(libraryMode);
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+        }
+
+        void processNewDataJustification(DataJustificationEnum newJustification)
+        {
+            if (isSettingSupported(AllSettingsEnum.SETTING_DATA_JUSTIFICATION, _userSpecifiedInstrumentNumberList))
+            {
+                if (_userSpecifiedInstrumentNumberList.Count == 0)
+                {
+                    foreach (PIO9216DotNetInterface.PIO9216Control cntrl in _Pio9216InstrumentList)
+                    {
+                        // Left and Right share their numbers with the library's LeftJustified and
+                        // RightJustified.
+                        PIO9216DotNetInterface.DataJustificationEnum libraryJustification = (PIO9216DotNetInterface.DataJustificationEnum)newJustification;
+                        cntrl.SetDataJustification(libraryJustification);
+                    }
+                }
+                else
+                {
+                    InstrumentType type = GetInstrumentTypeForSpecificInstrument(_userSpecifiedInstrumentNumberList[0]);
+                    int instrumentNumber = _userSpecifiedInstrumentNumberList[0];
+                    switch (type)
+                    {
+                        case InstrumentType.PIO_9216:
+                            PIO9216DotNetInterface.PIO9216Control pioControl = 
+                                (PIO9216DotNetInterface.PIO9216Control)_instrumentNumberToControlInterfaceMap[instrumentNumber];
+                            PIO9216DotNetInterface.DataJustificationEnum libraryJustification = (PIO9216DotNetInterface.DataJustificationEnum)newJustification;
+                            pioControl.SetDataJustification(libraryJustification);
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+        }
+
         void processNewDataOffset(int newDataOffset)
         {
             if (isSettingSupported(AllSettingsEnum.SETTING_DATA_OFFSET, _userSpecifiedInstrumentNumberList))
@@ -1107,10 +1208,10 @@ namespace ElviTor
             // should contain entries specificially for each instrument specified.
             //
             int instCount = _connectedInstrumentList.Count;
-            // With exactly one instrument, the file name is used as given and instrument number 0
-            // is queried; otherwise one file per unit is written, named with the unit's serial
-            // number.
-            if (instCount == 1)
+            // With exactly one instrument, a PIO-9216, the file name is used as given and
+            // instrument number 0 is queried; otherwise one file per PIO-9216 is written, named
+            // with the unit's serial number.
+            if (instCount == 1 && _connectedInstrumentList[0].ModelTypeEnum == InstrumentType.PIO_9216)
             {
                 TextWriter saveFile = null;
                 StringBuilder outputText = new StringBuilder();
@@ -1132,12 +1233,16 @@ namespace ElviTor
                 outputText.Append(filename);
                 Console.WriteLine(outputText.ToString());
                 
-                // This must finish before Flush and Close; an exception during a query would leave
-                // the writer open.
-                queryInstrumentValuesAndSaveToFile(saveFile, 0);
-
-                saveFile.Flush();
-                saveFile.Close();
+                // The writer is flushed and closed even when a query throws.
+                try
+                {
+                    queryInstrumentValuesAndSaveToFile(saveFile, 0);
+                }
+                finally
+                {
+                    saveFile.Flush();
+                    saveFile.Close();
+                }
 
                 Console.WriteLine("Save completed.");
             }
@@ -1145,6 +1250,13 @@ namespace ElviTor
             {
                 foreach (EvdavioInstrumentInfo instInfo in _connectedInstrumentList)
                 {
+                    // Only PIO-9216 units have a control object to query, so other units get no
+                    // file.
+                    if (instInfo.ModelTypeEnum != InstrumentType.PIO_9216)
+                    {
+                        continue;
+                    }
+
                     // Each unit gets its own file in the directory of the given path, with the
                     // serial number added to the file name. For example, "out/cfg.txt" with
                     // serial "X1" becomes "out/cfg_X1.txt".
@@ -1176,12 +1288,15 @@ namespace ElviTor
                     outputText.Append(newFilename);
                     Console.WriteLine(outputText.ToString());
 
-                    // Non-PIO units in the list are still queried through the PIO path; this works
-                    // only if the map has an entry for every listed number.
-                    queryInstrumentValuesAndSaveToFile(saveFile, instInfo.InstrumentConnectionNumber);
-
-                    saveFile.Flush();
-                    saveFile.Close();
+                    try
+                    {
+                        queryInstrumentValuesAndSaveToFile(saveFile, instInfo.InstrumentConnectionNumber);
+                    }
+                    finally
+                    {
+                        saveFile.Flush();
+                        saveFile.Close();
+                    }
 
                     Console.WriteLine("Save completed.");
                 }
@@ -1262,6 +1377,7 @@ namespace ElviTor
 
                 currentLine = loadFile.ReadLine();
             }
+            loadFile.Close();
 
             // Convert the list to an array to use in the command line parser.
             //
