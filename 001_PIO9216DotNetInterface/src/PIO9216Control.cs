@@ -33,7 +33,7 @@ namespace PIO9216DotNetInterface
         private SerialPort _instrumentSerialPort;
         private EvdavioInstrumentInfo _instrumentInfo;
 
-        // Constructors (2)
+        // Constructors
         public PIO9216Control(SerialPort instrumentSerialPort, int connectionNumber)
         {
             _getSettingMap = buildGetSettingMap();
@@ -412,7 +412,7 @@ namespace PIO9216DotNetInterface
                 {
                     // Progress before each row, so it tops out at 99 for the last row; 100 % is
                     // written after the loop.
-                    int percentComplete = (int)((((double)y) / ((double)nPixelsY)) * 100);
+                    int percentComplete = (int)((double)y / nPixelsY * 100);
                     // Setting the cursor fails when console output is redirected, so progress errors
                     // are ignored.
                     try
@@ -466,7 +466,6 @@ namespace PIO9216DotNetInterface
             }
             Console.WriteLine("");
 
-            string filenameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(filename);
             // A ".bmp" extension is added only when none is given; a ".bmp" file is written as a
             // bitmap, while Bitmap.Save(string) writes PNG for any other extension.
             if (string.IsNullOrEmpty(System.IO.Path.GetExtension(filename)))
@@ -616,7 +615,7 @@ namespace PIO9216DotNetInterface
         private void sendCommandToInstrument(string command)
         {
             // Set commands are written without waiting for any reply or acknowledgement.
-            _instrumentSerialPort.Write(command.ToString());
+            _instrumentSerialPort.Write(command);
         }
 
         private void sendCommandToInstrument(byte[] command)

@@ -42,7 +42,7 @@ namespace PIO9216DotNetInterface
         public Pio9216Message ReceiveMessage()
         {
             ArrayList payload = new ArrayList();
-            Pio9216Message pio9211Message = new Pio9216Message();
+            Pio9216Message pio9216Message = new Pio9216Message();
             int numPayloadBytesExpected = 0;
             int numPayloadBytesReceived = 0;
 
@@ -61,12 +61,12 @@ namespace PIO9216DotNetInterface
                         break;
                     case ParserState.WAITING_FOR_MESSAGE_TYPE:
                         // The message number comes as '0' + number, as it does when sending.
-                        pio9211Message.MessageNumber = (MessageNumberEnum)(_receiveBuffer[0] - '0');
+                        pio9216Message.MessageNumber = (MessageNumberEnum)(_receiveBuffer[0] - '0');
                         _parserState = ParserState.WAITING_FOR_NUM_PAYLOAD_BYTES;
                         break;
                     case ParserState.WAITING_FOR_NUM_PAYLOAD_BYTES:
                         // The length is a raw byte value (0..255), not an ASCII digit.
-                        numPayloadBytesExpected = (int) _receiveBuffer[0];
+                        numPayloadBytesExpected = _receiveBuffer[0];
                         _parserState = ParserState.RECEVING_PAYLOAD;
                         break;
                     case ParserState.RECEVING_PAYLOAD:
@@ -83,8 +83,8 @@ namespace PIO9216DotNetInterface
                             if (numPayloadBytesReceived == numPayloadBytesExpected)
                             {
                                 // stuff array to return with data
-                                pio9211Message.PayloadBytes = new byte[payload.Count] ;
-                                payload.CopyTo(pio9211Message.PayloadBytes);
+                                pio9216Message.PayloadBytes = new byte[payload.Count] ;
+                                payload.CopyTo(pio9216Message.PayloadBytes);
                                 numPayloadBytesReceived = 0;
                                 _parserState = ParserState.MESSAGE_RECEIVED;
                             } // end if
@@ -108,7 +108,7 @@ namespace PIO9216DotNetInterface
                 } // end switch (_parserState)
             } // end while(_parserState != ParserState.MESSAGE_RECEIVED
 
-            return pio9211Message;
+            return pio9216Message;
         }
     }
 }
