@@ -90,7 +90,7 @@ namespace ElviTor
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
             // Now get our application object and begin.
-            pioutil pioutilparser = new pioutil(args);
+            new pioutil(args);
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace ElviTor
 
             if (options.FrameBitDirection != InOutDirectionEnum.Invalid)
             {
-                processNewFrameBitDirection((InOutDirectionEnum)options.FrameBitDirection);
+                processNewFrameBitDirection(options.FrameBitDirection);
             }
             else
             {
@@ -742,7 +742,7 @@ namespace ElviTor
                 {
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetMasterFsMultiplier(newFsMult);
+                        cntrlInterface.SetMasterFsMultiplier(newFsMult);
                     }
                 }
                 else
@@ -772,7 +772,7 @@ namespace ElviTor
                 {
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetMasterFrequency(newMasterClockFrequency);
+                        cntrlInterface.SetMasterFrequency(newMasterClockFrequency);
                     }
                 }
                 else
@@ -803,7 +803,7 @@ namespace ElviTor
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
                         PIO9216DotNetInterface.InOutDirectionEnum libraryDir = (PIO9216DotNetInterface.InOutDirectionEnum)newDirection;
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetFrameBitDirection(libraryDir);
+                        cntrlInterface.SetFrameBitDirection(libraryDir);
                     }
                 }
                 else
@@ -834,7 +834,7 @@ namespace ElviTor
                 {
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetFsFreq(newFsFrequency);
+                        cntrlInterface.SetFsFreq(newFsFrequency);
                     }
                 }
                 else
@@ -864,7 +864,7 @@ namespace ElviTor
                 {
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetFrameLength(newFrameLength);
+                        cntrlInterface.SetFrameLength(newFrameLength);
                     }
                 }
                 else
@@ -894,7 +894,7 @@ namespace ElviTor
                 {
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetWordLength(newWordLength);
+                        cntrlInterface.SetWordLength(newWordLength);
                     }
                 }
                 else
@@ -1019,7 +1019,7 @@ namespace ElviTor
                 {
                     foreach (PIO9216DotNetInterface.IPIO9216DotNetInterface cntrlInterface in _Pio9216InstrumentList)
                     {
-                        ((PIO9216DotNetInterface.PIO9216Control)cntrlInterface).SetDataOffset(newDataOffset);
+                        cntrlInterface.SetDataOffset(newDataOffset);
                     }
                 }
                 else
@@ -1116,13 +1116,13 @@ namespace ElviTor
             // Query the connected instruments and print each connected instrument's value for this
             // option.
             //
-            foreach (EvdavioInstrumentInfo instrmentInfo in _connectedInstrumentList)
+            foreach (EvdavioInstrumentInfo instrumentInfo in _connectedInstrumentList)
             {
                 // Print an instrument type line.
-                Console.WriteLine(InstrumentNumberAndTypeText(instrmentInfo));
+                Console.WriteLine(InstrumentNumberAndTypeText(instrumentInfo));
 
                 // Units of other types still get a heading line and a blank line, but no value.
-                InstrumentType type = instrmentInfo.ModelTypeEnum;
+                InstrumentType type = instrumentInfo.ModelTypeEnum;
                 switch (type)
                 {
                     case InstrumentType.PIO_9216:
@@ -1131,7 +1131,7 @@ namespace ElviTor
                             this._Pio9216InstrumentCmdCollection.FindInstrumentCommandInfo_PIO_9216(whichSetting);
                         // A false return means the command was missing or not valid for this unit,
                         // and the option is then reported as unsupported.
-                        if (false == QueryInstrumentAndPrintValue_PIO_9216(queryCommand, instrmentInfo.InstrumentConnectionNumber))
+                        if (false == QueryInstrumentAndPrintValue_PIO_9216(queryCommand, instrumentInfo.InstrumentConnectionNumber))
                     {
                         Console.WriteLine(_settingToLongNameMap[whichSetting] + " (option not supported)");
                     }
@@ -1385,13 +1385,13 @@ namespace ElviTor
 
             // A separate options type is used for file contents so that verbs not meant for files
             // are rejected or ignored by the parser rather than acted on.
-            object resultsObject = new AllFileLoadOptions();
+            AllFileLoadOptions resultsObject = new AllFileLoadOptions();
 
             // Unlike the main parser, which reports to Console.Error, this parser reports file
             // errors to Console.Out.
             CommandLine.CommandLineParser newParser = new CommandLine.CommandLineParser(new CommandLine.CommandLineParserSettings(Console.Out));
 
-            bool bParseSuccess = newParser.ParseArguments(argsArray, (AllFileLoadOptions)resultsObject);
+            bool bParseSuccess = newParser.ParseArguments(argsArray, resultsObject);
             if (false == bParseSuccess)
             {
                 Console.WriteLine("\n ERROR: File load failed because invalid option(s) were found in file: " + filename);
@@ -1401,7 +1401,7 @@ namespace ElviTor
             {
                 // Parsed file options are handed off here; loading has an effect only through what
                 // this method does with them.
-                ProcessParsedFileLoadOptions((AllFileLoadOptions)resultsObject);
+                ProcessParsedFileLoadOptions(resultsObject);
             }
         }
 
@@ -1453,9 +1453,7 @@ namespace ElviTor
 
         private InstrumentType GetInstrumentTypeForSpecificInstrument(int instrumentNumber)
         {
-            EvdavioInstrumentInfo instInfo = _connectedInstrumentList[instrumentNumber];
-            InstrumentType instType = instInfo.ModelTypeEnum;
-            return instType;
+            return _connectedInstrumentList[instrumentNumber].ModelTypeEnum;
         }
 
 
@@ -1582,9 +1580,7 @@ namespace ElviTor
             
             // Look up the instrument's info with the instrument number, then check its type, then test
             // the corresponding command.
-            EvdavioInstrumentInfo instInfo = null;
-
-            instInfo = _connectedInstrumentList[instrumentNumber];
+            EvdavioInstrumentInfo instInfo = _connectedInstrumentList[instrumentNumber];
             InstrumentType type = instInfo.ModelTypeEnum;
             switch (type)
             {
@@ -1834,7 +1830,7 @@ namespace ElviTor
             // sampleRate. For example, at sampleRate 1000000, the third byte's first bit (n = 16)
             // is at 0.000016.
             uint bits = 0;
-            double digValue;
+            double timeOffset;
 
             // The step is the amount of time between samples.
             double timeIncrement = 1.0 / sampleRate;
@@ -1856,13 +1852,13 @@ namespace ElviTor
                         bitValue = -1;
                     }
 
-                    digValue = timeIncrement * bits++;
+                    timeOffset = timeIncrement * bits++;
 
 
                     // Small time values such as 0.0000000326 need more digits than a short format gives, so
                     // the N012 format string is used.
                     //
-                    outputFile.WriteLine("{0},{1}", digValue.ToString("N012"), bitValue);
+                    outputFile.WriteLine("{0},{1}", timeOffset.ToString("N012"), bitValue);
                 }
             }
         }
