@@ -119,7 +119,7 @@ namespace ElviTor
             // returned.
             foreach (PIO9216InstrumentCommandInfo commandInfo in _Pio9216InstrumentCommandList)
             {
-                if (commandInfo.MessageEnumGet == pio9216Setting)
+                if (commandInfo.Setting == pio9216Setting)
                 {
                     returnVal = commandInfo;
                     break;
@@ -263,7 +263,7 @@ namespace ElviTor
             // returned. Other lookups take the first.
             foreach (PIO9216InstrumentCommandInfo commandInfo in _Pio9216InstrumentCommandList)
             {
-                if (commandInfo.MessageEnumGet == whichSetting)
+                if (commandInfo.Setting == whichSetting)
                 {
                     returnVal = commandInfo.LongName;
                 }
@@ -283,7 +283,7 @@ namespace ElviTor
 
             foreach (PIO9216InstrumentCommandInfo commandInfo in _Pio9216InstrumentCommandList)
             {
-                if (commandInfo.MessageEnumGet == whichSetting)
+                if (commandInfo.Setting == whichSetting)
                 {
                     theCommand = commandInfo;
                     break;
@@ -323,7 +323,7 @@ namespace ElviTor
 
             foreach (PIO9216InstrumentCommandInfo commandInfo in _Pio9216InstrumentCommandList)
             {
-                if (commandInfo.MessageEnumGet == instrumentSetting)
+                if (commandInfo.Setting == instrumentSetting)
                 {
                     returnVal = true;
                     break;
@@ -342,7 +342,7 @@ namespace ElviTor
 
             foreach (PIO9216InstrumentCommandInfo commandInfo in _Pio9216InstrumentCommandList)
             {
-                if (commandInfo.MessageEnumGet == whichSetting)
+                if (commandInfo.Setting == whichSetting)
                 {
                     returnVal = commandInfo;
                     break;

@@ -16,7 +16,7 @@ namespace ElviTor
         public PIO9216InstrumentCommandInfo(string longName, PIO9216Setting whichSetting, int minInt, int maxInt, float minFloat, float maxFloat)
         {
             LongName = longName;
-            MessageEnumGet = whichSetting;
+            Setting = whichSetting;
             MinInt = minInt;
             MaxInt = maxInt;
             MinFloat = minFloat;
@@ -24,7 +24,7 @@ namespace ElviTor
         }
 
         public string LongName { get; set; }
-        public PIO9216Setting MessageEnumGet { get; set; }
+        public PIO9216Setting Setting { get; set; }
         public int MinInt { get; set; }
         public int MaxInt { get; set; }
         public float MinFloat { get; set; }

@@ -1158,7 +1158,7 @@ namespace ElviTor
             // that case counts as unsupported and nothing is sent.
             if (queryCommand != null)
             {
-                allSetting = _Pio9216InstrumentCmdCollection.convertPio9216SettingToAllSetting(queryCommand.MessageEnumGet);
+                allSetting = _Pio9216InstrumentCmdCollection.convertPio9216SettingToAllSetting(queryCommand.Setting);
                 if (optionValidForSpecificInstruments(allSetting, instrumentNumber))
                 {
                     Console.WriteLine(QueryInstrument_PIO_9216(queryCommand, instrumentNumber));
@@ -1180,7 +1180,7 @@ namespace ElviTor
             // Everything after the first '=' is kept; if the reply has no '=', IndexOf returns -1
             // and the whole reply is kept, since Substring(0) returns the full string.
             string stringToReturn = ((PIO9216DotNetInterface.PIO9216Control)_instrumentNumberToControlInterfaceMap[instrumentNumber])
-                .QueryInstrument(queryCommand.MessageEnumGet);
+                .QueryInstrument(queryCommand.Setting);
 
             // Now, we're going to cut off all arguments on the return string. In this we're going to look for
             // the '=' sign:
@@ -1514,8 +1514,8 @@ namespace ElviTor
                 {
                     case InstrumentType.PIO_9216:
                         // PIO has exactly 1 for every all_setting option.
-                        PIO9216Setting allSetting = _Pio9216InstrumentCmdCollection.FindInstrumentCommandInfo_PIO_9216(whichSetting).MessageEnumGet;
-                        if (false == _Pio9216InstrumentCmdCollection.isLegalValue(allSetting, testValue))
+                        PIO9216Setting pio9216Setting = _Pio9216InstrumentCmdCollection.FindInstrumentCommandInfo_PIO_9216(whichSetting).Setting;
+                        if (false == _Pio9216InstrumentCmdCollection.isLegalValue(pio9216Setting, testValue))
                         {
                             bRtn = false;
                         }
@@ -1585,8 +1585,8 @@ namespace ElviTor
             switch (type)
             {
                 case InstrumentType.PIO_9216:
-                    PIO9216Setting allSetting = _Pio9216InstrumentCmdCollection.FindInstrumentCommandInfo_PIO_9216(whichSetting).MessageEnumGet;
-                    if (false == _Pio9216InstrumentCmdCollection.isLegalValue(allSetting, testValue))
+                    PIO9216Setting pio9216Setting = _Pio9216InstrumentCmdCollection.FindInstrumentCommandInfo_PIO_9216(whichSetting).Setting;
+                    if (false == _Pio9216InstrumentCmdCollection.isLegalValue(pio9216Setting, testValue))
                     {
                         bRtn = false;
                     }
