@@ -195,11 +195,11 @@ namespace ElviTor
         /// Same mapping as the switch in FindInstrumentCommandInfo_PIO_9216. Adding a setting means
         /// updating both switches, convertPio9216SettingToAllSetting and the table.
         /// </summary>
-        public PIO9216Setting ConvertAllSettingToPIO9216Setting(AllSettingsEnum instrumentSetting)
+        public PIO9216Setting ConvertAllSettingToPIO9216Setting(AllSettingsEnum whichSetting)
         {
             PIO9216Setting returnVal = PIO9216Setting.INVALID_SETTING;
 
-            switch (instrumentSetting)
+            switch (whichSetting)
             {
                 case AllSettingsEnum.SETTING_MASTER_DIRECTION:
                     returnVal = PIO9216DotNetInterface.PIO9216Setting.SETTING_MASTER_DIRECTION;
