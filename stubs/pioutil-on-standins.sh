@@ -18,4 +18,4 @@ if ! { [ -f "$dir/pid" ] && kill -0 "$(cat "$dir/pid")" 2>/dev/null; }; then
 fi
 
 export EVDAVIO_SERIAL_PORTS="$dir/9216A001,$dir/9216A002"
-exec dotnet run --project "$root/002_ElviTor/src/pioutil" -- "$@"
+exec dotnet run --project "$root/ElviTor/src/pioutil" -- "$@"
